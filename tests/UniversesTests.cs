@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using FenrefenEngine.Universes;
 using Xunit;
@@ -25,9 +26,19 @@ public class UniversesTests
     }
 
     [Fact]
-    public void SettingsGiveTheProjectDefaults()
+    public void SettingsComeFromTheBuildWhateverTheCulture()
     {
-        Assert.Null(UniverseProperties.SplashRelativeSize);
+        // The tests build the universe with SplashRelativeSize=1.5; a comma-decimal culture must not misread it.
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            Assert.Equal(1.5f, UniverseProperties.SplashRelativeSize);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
         Assert.True(UniverseProperties.IsDefaultUniverse);
         Assert.Equal(string.Empty, UniverseProperties.SplashLoadingOffset);
     }

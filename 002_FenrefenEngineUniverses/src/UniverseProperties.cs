@@ -64,7 +64,7 @@ public static class UniverseProperties
     /// Useful for text with different sizes.
     /// Set to null for default.
     /// </summary>
-    public static float? SplashRelativeSize => string.IsNullOrEmpty(ThisAssembly.SplashRelativeSize) ? null : float.Parse(ThisAssembly.SplashRelativeSize);
+    public static float? SplashRelativeSize => string.IsNullOrEmpty(ThisAssembly.SplashRelativeSize) ? null : float.Parse(ThisAssembly.SplashRelativeSize, System.Globalization.CultureInfo.InvariantCulture);
 
     /// <summary>
     /// True if this is the main game universe.
