@@ -11,12 +11,10 @@ namespace FenrefenEngine.Weaver
     {
         public static MethodReference MakeGeneric(this MethodReference method, params TypeReference[] args)
         {
-            var tdargs = args.Length;
-
             // With no arguments the method is returned unchanged, even if it is generic; the count
             // check applies only to a non-empty list.
-            if (tdargs == 0) return method;
-            if (method.GenericParameters.Count != tdargs)
+            if (args.Length == 0) return method;
+            if (method.GenericParameters.Count != args.Length)
                 throw new ArgumentException("Invalid number of generic type arguments supplied");
 
             var ga = new GenericInstanceMethod(method);
