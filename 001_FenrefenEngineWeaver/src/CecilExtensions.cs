@@ -181,7 +181,7 @@ namespace FenrefenEngine.Weaver
             var genericInstance = onType as GenericInstanceType;
             // This resolves the field's own generic type definition, so it can be re-instantiated
             // below with the substituted arguments.
-            var declaringTypeOfField = module.ImportReference(field.FieldType, onType).Resolve();
+            var fieldTypeDefinition = module.ImportReference(field.FieldType, onType).Resolve();
 
             var genericArgumentsForField = new TypeReference[fieldGenericInstance.GenericArguments.Count];
             for(int i=0;i<genericArgumentsForField.Length;i++)
@@ -204,7 +204,7 @@ namespace FenrefenEngine.Weaver
                 genericArgumentsForField[i] = genericArg;
             }
 
-            TypeReference fieldType = module.ImportReference(declaringTypeOfField.MakeGenericInstanceType(genericArgumentsForField), onType);
+            TypeReference fieldType = module.ImportReference(fieldTypeDefinition.MakeGenericInstanceType(genericArgumentsForField), onType);
 
             return module.ImportReference(new FieldReference(field.Name, fieldType, onType), onType);
         }
